@@ -1,0 +1,18 @@
+namespace Microsoft.Owin.Security.OAuth.Manager.Server
+{
+		/// <summary>
+		/// 操作用户接口
+		/// </summary>
+		public interface IUserManager
+		{
+				/// <summary>
+				/// 验证client（客户端）是否合法
+				/// </summary>
+				bool VerifyClient(string clientId, string clientSecret);
+				/// <summary>
+				/// 傳入帳戶密碼驗證有效性
+				/// </summary>
+				/// <param name="userId">outp user ID</param>
+				bool VerifyUser(OAuthGrantResourceOwnerCredentialsContext context, out string userId);
+		}
+}
