@@ -14,5 +14,9 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
 				/// </summary>
 				/// <param name="userId">outp user ID</param>
 				bool VerifyUser(OAuthGrantResourceOwnerCredentialsContext context, out string userId);
+				/// <summary>
+				/// JWT 的签发者
+				/// </summary>
+				string JwtIssuer { get; }
 		}
 }
