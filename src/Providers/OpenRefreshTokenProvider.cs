@@ -37,10 +37,19 @@ namespace Microsoft.Owin.Security.OAuth.Providers
             // Set context properties.
             context.Ticket.Properties.IssuedUtc = _token.issueddate;
             context.Ticket.Properties.ExpiresUtc = new DateTimeOffset(_token.expiresdate);
+
+            _refreshtokenbll.refreshtokenCreate(_token.id, context.Ticket.Identity.Name, _token.protectedticket);
+            context.SetToken(_token.id);
         }
 
         public override void Receive(AuthenticationTokenReceiveContext context)
         {
+            var protectedticket = _refreshtokenbll.GetSerializeTicketByToken(context.Token);
+            if (!string.IsNullOrEmpty(protectedticket))
+            {
+                context.DeserializeTicket(protectedticket);
+                _refreshtokenbll.Delete(context.Token);
+            }
         }
     }
 }

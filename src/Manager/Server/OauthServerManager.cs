@@ -1,4 +1,5 @@
 using Microsoft.Owin.Security.OAuth;
+using Microsoft.Owin.Security.OAuth.Providers;
 using System;
 
 namespace Microsoft.Owin.Security.OAuth.Manager.Server
@@ -50,7 +51,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
                 AllowInsecureHttp = false,
                 AccessTokenExpireTimeSpan = TimeSpan.FromHours(this.TokenExpireTimeSpanHours),
                 Provider = new OauthServerProvider(objUserManager, isEncrypt),
-                RefreshTokenProvider = new OauthServerRefreshTokenProvider(objRefreshTokenManager)
+                RefreshTokenProvider = new OpenRefreshTokenProvider(objRefreshTokenManager)
             };
             // A custom token manager takes precedence. When one is set, isEncrypt = false does not
             // switch the format to JWT.
