@@ -1,4 +1,4 @@
-// Stand-in for Katana's Microsoft.Owin.Security.OAuth (not served): the server's options, provider and contexts; the host plays the middleware.
+// Stand-in for Katana's Microsoft.Owin.Security.OAuth (not served): the server's options and provider; the host plays the middleware.
 using Microsoft.Owin.Security.Infrastructure;
 using System;
 using System.Threading.Tasks;
