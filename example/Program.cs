@@ -122,7 +122,7 @@ namespace Example
             if (ticket == null) return new { error = "invalid_grant" };
 
             ticket.Properties.IssuedUtc = DateTimeOffset.UtcNow;
-            ticket.Properties.ExpiresUtc = DateTimeOffset.UtcNow.Add(options.AccessTokenExpireTimeSpan);
+            ticket.Properties.ExpiresUtc = ticket.Properties.IssuedUtc.Value.Add(options.AccessTokenExpireTimeSpan);
             var access = new AuthenticationTokenCreateContext(owin, format, ticket);
             if (options.AccessTokenProvider != null) options.AccessTokenProvider.Create(access);
             var accessToken = access.Token ?? format.Protect(ticket);
