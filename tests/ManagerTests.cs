@@ -63,7 +63,9 @@ public class ManagerTests
         var options = new OauthServerManager(new UserManager(), store, 1).GetOAuthOptions();
         var token = Create(options.RefreshTokenProvider, new AuthenticationTokenCreateContext(new OwinContext(), Format, (await Grant(options, "password")).Ticket));
         Assert.Equal("alice", store.Tokens[token][0]);
-        Assert.Equal("7", Receive(options.RefreshTokenProvider, token).Properties.Dictionary["user_id"]);
+        var properties = Receive(options.RefreshTokenProvider, token).Properties;
+        Assert.Equal("7", properties.Dictionary["user_id"]);
+        Assert.Equal(properties.IssuedUtc.Value.AddMinutes(30), properties.ExpiresUtc);
         Assert.Null(Receive(options.RefreshTokenProvider, token));
     }
 

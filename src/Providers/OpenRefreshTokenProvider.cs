@@ -27,7 +27,6 @@ namespace Microsoft.Owin.Security.OAuth.Providers
             var _token = new RefreshToken()
             {
                 id = Guid.NewGuid().ToString("n"),
-                protectedticket = context.SerializeTicket(),
                 issueddate = context.Ticket.Properties.IssuedUtc.Value.LocalDateTime,
                 expiresdate = context.Ticket.Properties.IssuedUtc.Value.LocalDateTime.AddMinutes(30),
                 clientid = clientid,
@@ -37,6 +36,7 @@ namespace Microsoft.Owin.Security.OAuth.Providers
             // Set context properties.
             context.Ticket.Properties.IssuedUtc = _token.issueddate;
             context.Ticket.Properties.ExpiresUtc = new DateTimeOffset(_token.expiresdate);
+            _token.protectedticket = context.SerializeTicket();
 
             _refreshtokenbll.refreshtokenCreate(_token.id, context.Ticket.Identity.Name, _token.protectedticket);
             context.SetToken(_token.id);
