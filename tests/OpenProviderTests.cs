@@ -38,7 +38,7 @@ public class OpenProviderTests
         {
             OwinContext = owin, Options = Options, AuthorizeRequest = new AuthorizeEndpointRequest(WebHelpers.ParseForm("response_type=code"))
         });
-        Assert.NotNull(owin.Authentication.AuthenticationResponseGrant);
+        Assert.Equal("Bearer", owin.Authentication.AuthenticationResponseGrant.Identity.AuthenticationType);
 
         var codes = new OpenAuthorizationCodeProvider();
         var ticket = new AuthenticationTicket(new ClaimsIdentity("Bearer"), new AuthenticationProperties());

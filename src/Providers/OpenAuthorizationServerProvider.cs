@@ -90,7 +90,7 @@ namespace Microsoft.Owin.Security.OAuth.Providers
 
                         // Set authentication ticket.
                         context.OwinContext.Authentication.AuthenticationResponseGrant =
-                            new AuthenticationResponseGrant(new ClaimsIdentity(_authCreateContext.SerializeTicket()), new AuthenticationProperties());
+                            new AuthenticationResponseGrant(_authCreateContext.Ticket.Identity, new AuthenticationProperties());
                     }
                 }
             }
