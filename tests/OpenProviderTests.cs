@@ -44,7 +44,7 @@ public class OpenProviderTests
         var ticket = new AuthenticationTicket(new ClaimsIdentity("Bearer"), new AuthenticationProperties());
         var code = ManagerTests.Create(codes, new AuthenticationTokenCreateContext(owin, Options.AuthorizationCodeFormat, ticket));
         var cookies = owin.Response.Headers.GetValues("Set-Cookie");
-        Assert.Contains(cookies, c => c.StartsWith("token=" + code + ";"));
+        Assert.Contains(cookies, c => c.StartsWith("token=" + code + ";") && c.Contains(ticket.Properties.ExpiresUtc.Value.ToString("HH:mm:ss")));
         Assert.Contains(cookies, c => c.StartsWith("request=;"));
         Assert.NotNull(ManagerTests.Receive(codes, code));
         Assert.Null(ManagerTests.Receive(codes, code));

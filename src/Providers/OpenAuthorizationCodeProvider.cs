@@ -19,14 +19,8 @@ namespace Microsoft.Owin.Security.OAuth.Providers
         /// </summary>
         public override void Create(AuthenticationTokenCreateContext context)
         {
-            // Get the protected ticket.
-            string _value = context.SerializeTicket();
-
             // Assign a temporary token ID.
             Guid _tokenId = Guid.NewGuid();
-
-            // Store the ticket.
-            this._authorizationCodes[_tokenId.ToString("n")] = _value;
 
             // Set the token expiration time and properties.
             context.Ticket.Properties.IssuedUtc = DateTimeOffset.UtcNow;
@@ -38,13 +32,19 @@ namespace Microsoft.Owin.Security.OAuth.Providers
             context.Ticket.Properties.Dictionary["refresh_token"] = _tokenId.ToString("n");
             context.Ticket.Properties.Dictionary["token_type"] = "Bearer";
 
+            // Get the protected ticket.
+            string _value = context.SerializeTicket();
+
+            // Store the ticket.
+            this._authorizationCodes[_tokenId.ToString("n")] = _value;
+
             // Close request.
             context.Response.Cookies.Delete("request");
 
             // Set token into cookies.
             context.Response.Cookies.Append("token", _tokenId.ToString("n"), new Microsoft.Owin.CookieOptions()
             {
-                Expires = context.Ticket.Properties.ExpiresUtc.GetValueOrDefault().DateTime.ToLocalTime(),
+                Expires = context.Ticket.Properties.ExpiresUtc.GetValueOrDefault().UtcDateTime,
                 HttpOnly = true,
                 Path = "/",
             });
