@@ -17,7 +17,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
         public CustomJwtFormat(string _issuer)
         {
             this._issuer = _issuer;
-            this._key = new SymmetricSecurityKey(Encoding.Unicode.GetBytes(AppConfigManager.Key.ToString()));
+            this._key = new SymmetricSecurityKey(Encoding.Unicode.GetBytes(AppConfigManager.Key));
         }
 
         public string Protect(AuthenticationTicket data)

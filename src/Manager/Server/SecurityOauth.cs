@@ -17,7 +17,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
             // AES accepts 16, 24 or 32 bytes, so the key must be 8, 12 or 16 characters long.
             var aes = new AesCryptoServiceProvider()
             {
-                Key = Encoding.Unicode.GetBytes(AppConfigManager.Key.ToString()),
+                Key = Encoding.Unicode.GetBytes(AppConfigManager.Key),
                 Mode = CipherMode.CBC,
                 Padding = PaddingMode.Zeros
             };
@@ -33,8 +33,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
                 var combined = new byte[iv.Length + outputBuffer.Length];
                 Buffer.BlockCopy(iv, 0, combined, 0, iv.Length);
                 Buffer.BlockCopy(outputBuffer, 0, combined, iv.Length, outputBuffer.Length);
-                var result = Convert.ToBase64String(combined);
-                return result;
+                return Convert.ToBase64String(combined);
             }
         }
 
@@ -46,7 +45,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
         {
             var aes = new AesCryptoServiceProvider()
             {
-                Key = Encoding.Unicode.GetBytes(AppConfigManager.Key.ToString()),
+                Key = Encoding.Unicode.GetBytes(AppConfigManager.Key),
                 Mode = CipherMode.CBC,
                 Padding = PaddingMode.Zeros
             };
@@ -65,8 +64,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
                 var outputBuffer = cryptoTransform.TransformFinalBlock(inputBuffer, iv.Length, inputBuffer.Length - iv.Length);
                 // Removes the zero padding. Any trailing '\0' characters in the original text are
                 // removed as well.
-                var result = Encoding.Unicode.GetString(outputBuffer).TrimEnd('\0');
-                return result;
+                return Encoding.Unicode.GetString(outputBuffer).TrimEnd('\0');
             }
         }
     }
