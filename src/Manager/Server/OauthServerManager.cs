@@ -14,9 +14,8 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
         private IRefreshTokenManager objRefreshTokenManager;
         private ITokenManager objTokenManager;
         private double TokenExpireTimeSpanHours;
-        private bool AccessTokenFormat = false;
         /// <summary>
-        /// 1.主构造函数 ，自定义token验证，用于refresh token,异常会提供500 错误
+        /// 主构造函数，自定义token验证，用于refresh token,异常会提供500 错误
         /// </summary>
         public OauthServerManager(IUserManager _usermanager, IRefreshTokenManager _refreshtokenmanager, ITokenManager _tokenManager, double _TokenExpireTimeSpanHours)
         {
