@@ -25,7 +25,7 @@ namespace Microsoft.Owin.Security.OAuth.Providers
 
         public override Task ValidateClientAuthentication(OAuthValidateClientAuthenticationContext context)
         {
-            // Assign client autentication.
+            // Assign client authentication.
             context.Validated();
 
             return Task.FromResult<Object>(null);
@@ -50,9 +50,8 @@ namespace Microsoft.Owin.Security.OAuth.Providers
         {
             if (context.Request.ContentType == "application/json")
             {
-                var body = context.Request.Body;
                 var jsonString = string.Empty;
-                using (var reader = new System.IO.StreamReader(body))
+                using (var reader = new System.IO.StreamReader(context.Request.Body))
                     jsonString = reader.ReadToEnd();
 
                 var model = jsonString.jsontoclass<UserInfo>();
@@ -80,21 +79,17 @@ namespace Microsoft.Owin.Security.OAuth.Providers
 
                 if (!string.IsNullOrWhiteSpace(_tokenId))
                 {
-                    if (!string.IsNullOrWhiteSpace(_tokenId))
-                    {
-                        // Create authentication context.
-                        AuthenticationTokenCreateContext _authCreateContext = new AuthenticationTokenCreateContext(context.OwinContext, context.Options.AuthorizationCodeFormat,
-                            new AuthenticationTicket(new ClaimsIdentity(context.Options.AuthenticationType),
-                                new AuthenticationProperties(new Dictionary<string, string>() { { "access_token", _tokenId } }))
-                        );
+                    // Create authentication context.
+                    AuthenticationTokenCreateContext _authCreateContext = new AuthenticationTokenCreateContext(context.OwinContext, context.Options.AuthorizationCodeFormat,
+                        new AuthenticationTicket(new ClaimsIdentity(context.Options.AuthenticationType),
+                            new AuthenticationProperties(new Dictionary<string, string>() { { "access_token", _tokenId } }))
+                    );
 
-                        // Set authentication ticket.
-                        context.OwinContext.Authentication.AuthenticationResponseGrant =
-                            new AuthenticationResponseGrant(_authCreateContext.Ticket.Identity, new AuthenticationProperties());
-                    }
+                    // Set authentication ticket.
+                    context.OwinContext.Authentication.AuthenticationResponseGrant =
+                        new AuthenticationResponseGrant(_authCreateContext.Ticket.Identity, new AuthenticationProperties());
                 }
             }
-            return ;
         }
 
         public override Task ValidateAuthorizeRequest(OAuthValidateAuthorizeRequestContext context)
