@@ -3,7 +3,7 @@ using System;
 namespace Microsoft.Owin.Security.OAuth.Manager.Server
 {
 		/// <summary>
-		/// Toekn操作接口
+		/// Token操作接口
 		/// </summary>
 		public interface ITokenManager
 		{
@@ -16,7 +16,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
 				/// <param name="ExpiresUtc">過期時間</param>
 				void tokenCreate(string token, string userID, Nullable<DateTimeOffset> IssuedUtc, Nullable<DateTimeOffset> ExpiresUtc);
 				/// <summary>
-				/// 判断访问tokeb的合法性
+				/// 判断访问token的合法性
 				/// </summary>
 				bool VerifyToken(string token);
 		}

@@ -12,7 +12,7 @@ namespace Microsoft.Owin.Security.OAuth.Manager.Server
 				/// <summary>
 				/// 傳入帳戶密碼驗證有效性
 				/// </summary>
-				/// <param name="userId">outp user ID</param>
+				/// <param name="userId">out user ID</param>
 				bool VerifyUser(OAuthGrantResourceOwnerCredentialsContext context, out string userId);
 				/// <summary>
 				/// JWT 的签发者
