@@ -79,15 +79,9 @@ namespace Microsoft.Owin.Security.OAuth.Providers
 
                 if (!string.IsNullOrWhiteSpace(_tokenId))
                 {
-                    // Create authentication context.
-                    AuthenticationTokenCreateContext _authCreateContext = new AuthenticationTokenCreateContext(context.OwinContext, context.Options.AuthorizationCodeFormat,
-                        new AuthenticationTicket(new ClaimsIdentity(context.Options.AuthenticationType),
-                            new AuthenticationProperties(new Dictionary<string, string>() { { "access_token", _tokenId } }))
-                    );
-
                     // Set authentication ticket.
                     context.OwinContext.Authentication.AuthenticationResponseGrant =
-                        new AuthenticationResponseGrant(_authCreateContext.Ticket.Identity, new AuthenticationProperties());
+                        new AuthenticationResponseGrant(new ClaimsIdentity(context.Options.AuthenticationType), new AuthenticationProperties());
                 }
             }
         }
